@@ -1,0 +1,48 @@
+using ProtoBuf;
+using System;
+using System.Collections.Generic;
+
+namespace BusinessIntelligenceCollection.ProtoBuf
+{
+    [ProtoContract]
+    public class BITrackingClientReportData
+    {
+        [ProtoMember(1)] public string Track_ID { get; set; }
+        [ProtoMember(2)] public string Track_ProtocolVer { get; set; }
+        [ProtoMember(3)] public Int64 Track_Serial_Count { get; set; }
+        [ProtoMember(4)] public DateTime Client_utcDateTime { get; set; }
+        [ProtoMember(5)] public string SerialNumber { get; set; }
+        [ProtoMember(6)] public string Client_RandomUUID { get; set; }
+        [ProtoMember(7)] public string Client_DeviceModel { get; set; }
+        [ProtoMember(8)] public int Client_DeviceProductType { get; set; }
+        [ProtoMember(9)] public string Client_CallerAppName { get; set; }
+        [ProtoMember(10)] public DateTime Client_ManufacturingDate { get; set; }
+        [ProtoMember(11)] public List<BITrackingEventConfigSet> BITrackingEventGroups { get; set; }
+        [ProtoMember(12)] public int myFormatVer { get; set; }  // serialization data format version
+        [ProtoMember(13)] public byte[] Code { get; set; }
+        [ProtoMember(14)] public string Code2 { get; set; }
+        [ProtoMember(15)] public string Code3 { get; set; }
+
+        public void BITrackingClientReportData_base()
+        {
+            BITrackingEventGroups = new List<BITrackingEventConfigSet>();
+            Client_ManufacturingDate = new DateTime(1900, 1, 1);
+            Client_RandomUUID = "n/a";
+            Client_DeviceModel = string.Empty;
+            Client_DeviceProductType = 0;
+            Code2 = string.Empty;
+            Code3 = string.Empty;
+        }
+
+        public BITrackingClientReportData()
+        {
+            BITrackingClientReportData_base();
+            myFormatVer = -1;
+        }
+        public BITrackingClientReportData(int forSerialize)
+        {
+            BITrackingClientReportData_base();
+            myFormatVer = 2;
+        }
+    }
+}
