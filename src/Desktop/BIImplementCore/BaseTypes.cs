@@ -84,4 +84,56 @@ namespace BusinessIntelligenceCollection.Collection
         Active = 22,
         Set = 23
     }
+    /// <summary>
+    /// ID of the caller's tracking manager.
+    /// </summary>
+    public enum TrackingManagerID
+    {
+        /// <summary> Tracking manager of the gift box service.</summary>
+        Service_GiftBox
+    }
+    /// <summary>
+    /// Item of the user configuration to set.
+    /// </summary>
+    public enum ConfigType
+    {
+        /// <summary> UI language.</summary>
+        Language,
+        /// <summary> Caller app version.</summary>
+        CallerAppVersion,
+        /// <summary> Caller service version.</summary>
+        CallerServiceVersion,
+        /// <summary> GDPR consent flag.</summary>
+        GdprFlag,
+        /// <summary> Device ID.</summary>
+        DeviceID
+    }
+    /// <summary>
+    /// Event subject.
+    /// </summary>
+    public enum BI_SUBJECTS
+        : int
+    {
+        ALU_WIN32_2
+    }
+    /// <summary>
+    /// Event page.
+    /// </summary>
+    public enum BI_PAGES
+        : int
+    {
+        UNKNOWN = 0
+    }
+    /// <summary>
+    /// Default app ID of events.
+    /// </summary>
+    internal enum DEFAULT_APPID
+        : int
+    {
+        General = 3
+    }
+    /// <summary>
+    /// Callback of <c>TaskSchedulerTimer</c>.
+    /// </summary>
+    internal delegate void TaskTimerCallback(object state);
 }

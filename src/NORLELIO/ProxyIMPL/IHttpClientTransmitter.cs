@@ -63,7 +63,7 @@ namespace BusinessIntelligenceCollection.ProxyImpl
                         string uuid = new string(charArray);
                         s_base64code = oCryptoURLHelper.RSAEncrypt(secretcode, uuid);
                     }
-                    BITrackingClientReportData trackReport = new BITrackingClientReportData(reportCount: 1)
+                    BITrackingClientReportData trackReport = new BITrackingClientReportData(forSerialize: 1)
                     {
                         Track_ID = ucd.TrackID,
                         Track_ProtocolVer = ucd.TrackProtocolVer,
@@ -115,7 +115,7 @@ namespace BusinessIntelligenceCollection.ProxyImpl
                         _biUrl = url_help.GetCode(_encode_releaseAesUrl);
                         string encode_release = url_help.CreateCode2(ProtobufSerializer.PBSerialize<BITrackingClientReportData>(trackReport), trackReport.Code3);
 
-                        en_report = new BITrackingClientEncryptedData(reportCount: 1)
+                        en_report = new BITrackingClientEncryptedData(forSerialize: 1)
                         {
                             Track_ID = ucd.TrackID,
                             Track_ProtocolVer = ucd.TrackProtocolVer,
