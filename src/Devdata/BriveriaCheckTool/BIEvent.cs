@@ -159,6 +159,7 @@ namespace AluCheckTool
 
         internal void Log(string msg)
         {
+            System.Diagnostics.Trace.WriteLine(msg);
         }
 
         public async Task<BIErrorCode> DoBILogEventAsync(string category, string label)
