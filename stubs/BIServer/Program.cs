@@ -49,7 +49,7 @@ while (true)
             foreach (var ev in report.BITrackingEventGroups.SelectMany(g => g.Client_Events))
             {
                 Console.WriteLine($"{report.Track_ID} {report.Client_CallerAppName} {report.Client_DeviceModel} {report.Client_DeviceProductType} {ev.EventCategory} {ev.EventLabel}");
-                matched |= ev.EventCategory != null && flagged.Contains(ev.EventCategory);
+                matched |= flagged.Contains(ev.EventCategory);
             }
             answer = matched ? "_TRUE_MATCHED_" : "_NOT_MATCHED_";
         }

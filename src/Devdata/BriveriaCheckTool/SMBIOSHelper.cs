@@ -16,7 +16,7 @@ namespace AluCheckTool.SMBIOS
         const int RawHeaderSize = 8;
         const byte EndOfTable = 127;
 
-        [DllImport("kernel32.dll", SetLastError = true)]
+        [DllImport("kernel32.dll")]
         static extern uint GetSystemFirmwareTable(uint FirmwareTableProviderSignature, uint FirmwareTableID, byte[] pFirmwareTableBuffer, uint BufferSize);
 
         SMBIOSHelper()
