@@ -3,12 +3,60 @@ using System.Collections.Generic;
 using System.IO;
 using System.Management;
 using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 
 namespace AluCheckTool
 {
     class Utility
     {
+        static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        class WinTrustFileInfo
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            public string pcwszFilePath;
+            public IntPtr hFile = IntPtr.Zero;
+            public IntPtr pgKnownSubject = IntPtr.Zero;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        class WinTrustData
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustData));
+            public IntPtr pPolicyCallbackData = IntPtr.Zero;
+            public IntPtr pSIPClientData = IntPtr.Zero;
+            public int dwUIChoice = 2;          // WTD_UI_NONE
+            public int fdwRevocationChecks = 0; // WTD_REVOKE_NONE
+            public int dwUnionChoice = 1;       // WTD_CHOICE_FILE
+            public IntPtr pFile = IntPtr.Zero;
+            public int dwStateAction = 0;       // WTD_STATEACTION_IGNORE
+            public IntPtr hWVTStateData = IntPtr.Zero;
+            public IntPtr pwszURLReference = IntPtr.Zero;
+            public int dwProvFlags = 0;
+            public int dwUIContext = 0;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, WinTrustData pWVTData);
+
+        // True when the file's Authenticode signature matches its content.
+        static bool VerifyFileContent(string filepath)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo { pcwszFilePath = filepath };
+            WinTrustData trustData = new WinTrustData { pFile = Marshal.AllocHGlobal(Marshal.SizeOf(fileInfo)) };
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, trustData.pFile, false);
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, trustData) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(trustData.pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(trustData.pFile);
+            }
+        }
 
         public static List<string> GetMacAddress()
         {
@@ -50,7 +98,7 @@ namespace AluCheckTool
                 try {
                     X509Certificate signer = X509Certificate.CreateFromSignedFile(filepath);
                     X509Certificate2 fileCertificate = new X509Certificate2(signer.Handle);
-                    bool isValid = fileCertificate.Verify();
+                    bool isValid = fileCertificate.Verify() && VerifyFileContent(filepath);
 
                     if (fileCertificate.SubjectName.Name == certName) isValidName = true;
                     if (fileCertificate.PublicKey.Key.ToXmlString(false) == publicKey) isValidPK = true;
