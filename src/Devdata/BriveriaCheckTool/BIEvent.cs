@@ -210,8 +210,9 @@ namespace AluCheckTool
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log("DoBILogEventAsync(): " + ex.Message);
             }
             return ret;
         }

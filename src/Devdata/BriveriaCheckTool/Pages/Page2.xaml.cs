@@ -18,6 +18,7 @@ namespace AluCheckTool.Pages
         private async void CheckButton_ClickAsync(object sender, RoutedEventArgs e)
         {
             bool IsRisky = false;
+            bool IsUnchecked = false;
             P2CheckButton.IsEnabled = false;
             P2CheckButton.Content = "Analyzing";
             P2TextBlock.Text = "Analyzing your PC for the potential security risk.";
@@ -33,9 +34,20 @@ namespace AluCheckTool.Pages
                 {
                     IsRisky = true;
                 }
+                else if (ret != BusinessIntelligenceCollection.Collection.BIErrorCode.Success)
+                {
+                    IsUnchecked = true;
+                }
             }
 
             Thread.Sleep(2000);
+            if (IsUnchecked && !IsRisky)
+            {
+                P2TextBlock.Text = "The analysis could not be completed. Please check your Internet connection and try again.";
+                P2CheckButton.Content = "Check";
+                P2CheckButton.IsEnabled = true;
+                return;
+            }
             Page3 receptpage = new Page3(IsRisky);
             NavigationService.Navigate(receptpage);
 
