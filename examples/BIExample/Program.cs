@@ -25,14 +25,18 @@ if (!init)
 manager.WebTransferInit(serial, "BRIVERIA Notebook", (int)BITrackingProductTypes.PRODUCT_TYPE_NOTEBOOK, new DateTime(1900, 1, 1), "ALUCHK");
 
 bool isRisky = false;
+bool isUnchecked = false;
 for (int i = 2; i < args.Length; i++)
 {
     BIErrorCode ret = await manager.BISendEventExtHTTPPostAsync(BI_SUBJECTS.ALU_WIN32_2, args[i], BI_BEHAVIOR.InfoLog, BI_PAGES.UNKNOWN, "3", "0123456789", 1);
     Console.WriteLine($"{args[i]}: {ret}");
     isRisky |= ret == BIErrorCode.CheckFailed;
+    isUnchecked |= ret != BIErrorCode.CheckFailed && ret != BIErrorCode.Success;
 }
 if (isRisky)
     Console.WriteLine("at risk");
+else if (isUnchecked)
+    Console.WriteLine("not completed");
 
 await manager.BISendEventNoWait(BI_SUBJECTS.ALU_WIN32_2, "checked", BI_BEHAVIOR.InfoLog, BI_PAGES.UNKNOWN);
 foreach (string file in Directory.GetFiles(folder, "*.abi"))
