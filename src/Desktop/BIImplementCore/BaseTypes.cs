@@ -132,8 +132,4 @@ namespace BusinessIntelligenceCollection.Collection
     {
         General = 3
     }
-    /// <summary>
-    /// Callback of <c>TaskSchedulerTimer</c>.
-    /// </summary>
-    internal delegate void TaskTimerCallback(object state);
 }
