@@ -94,7 +94,7 @@ namespace BusinessIntelligenceCollection.ProxyImpl
                                         EventCategory = category,
                                         EventAction = (int)action,
                                         EventPage = (int)page,
-                                        EventAppID = 3,
+                                        EventAppID = (int)DEFAULT_APPID.General,
                                         EventLabel = label,
                                         EventCount = (int)count,                            
                                     }

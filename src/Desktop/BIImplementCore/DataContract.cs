@@ -136,7 +136,7 @@ namespace BusinessIntelligenceCollection.Collection
             m_page = (int)page;
             m_count = count;
             m_category = string.IsNullOrEmpty(category) ? "\"\"" : "\"" + category + "\"";
-            m_appid = string.IsNullOrEmpty(appId) ? "3" : appId;
+            m_appid = string.IsNullOrEmpty(appId) ? $"{DEFAULT_APPID.General:D}" : appId;
             m_label = string.IsNullOrEmpty(label) ? "\"\"" : "\"" + label + "\"";
         }
 
@@ -148,7 +148,7 @@ namespace BusinessIntelligenceCollection.Collection
             m_page = page;
             m_count = count;
             m_category = string.IsNullOrEmpty(category) ? "\"\"" : "\"" + category + "\"";
-            m_appid = string.IsNullOrEmpty(appId) ? "3" : appId;
+            m_appid = string.IsNullOrEmpty(appId) ? $"{DEFAULT_APPID.General:D}" : appId;
             m_label = string.IsNullOrEmpty(label) ? "\"\"" : "\"" + label + "\"";
         }
 
