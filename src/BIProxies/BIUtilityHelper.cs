@@ -12,7 +12,7 @@ namespace BusinessIntelligenceCollection.Collection
             int checksum = 0;
             foreach (byte b in byteToCalculate)
             {
-                checksum += (int)b;
+                checksum += b;
             }
             checksum = checksum & 0xFF;
             return checksum.ToString("X2");

@@ -158,7 +158,7 @@ namespace BusinessIntelligenceCollection.Collection
         {
             System.Threading.Tasks.Task.Run(async () => {
                 object[] BIEventStringArray;
-                lock ((this._OutputEventQueue))
+                lock (this._OutputEventQueue)
                 {
                     BIEventStringArray = this._OutputEventQueue.ToArray();
                     this._OutputEventQueue.Clear();
@@ -235,7 +235,7 @@ namespace BusinessIntelligenceCollection.Collection
 
             await System.Threading.Tasks.Task.Run(() =>
             {
-                lock ((this._OutputEventQueue))
+                lock (this._OutputEventQueue)
                 {
 
                     this._OutputEventQueue.Enqueue(eventobj);
@@ -308,7 +308,7 @@ namespace BusinessIntelligenceCollection.Collection
                             waitingtime += _WriterStoreIntervalTimeMS;
 
                             object[] BIEventStringArray;
-                            lock ((this._OutputEventQueue))
+                            lock (this._OutputEventQueue)
                             {
                                 BIEventStringArray = this._OutputEventQueue.ToArray();
                                 this._OutputEventQueue.Clear();
@@ -374,7 +374,7 @@ namespace BusinessIntelligenceCollection.Collection
                 eventstring = encryparam
             };
 
-            lock ((this._OutputEventQueue))
+            lock (this._OutputEventQueue)
             {
                 this._OutputEventQueue.Enqueue(eventobj);
                 if (!this._IsEventWriterStarted)

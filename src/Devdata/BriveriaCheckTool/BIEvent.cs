@@ -116,7 +116,7 @@ namespace AluCheckTool
                         if (SMBIOS[0] == 0x03)
                         {
                             if (SMBIOS.Length > 0x05)
-                                devicetype = (int)SMBIOS[0x05];
+                                devicetype = SMBIOS[0x05];
                             break;
                         }
                     }
