@@ -39,8 +39,7 @@ namespace AluCheckTool
                     RegistryKey HKLM_SW = HKLM.OpenSubKey(@"SOFTWARE\BRIVERIA\FactoryConfig", false);
                     if (HKLM_SW != null)
                     {
-                        string m_time = string.Empty;
-                        m_time = (string)HKLM_SW.GetValue("ManufacturingDate");
+                        string m_time = (string)HKLM_SW.GetValue("ManufacturingDate");
                         if (m_time != null && m_time != string.Empty)
                         {
                             d_date = Convert.ToDateTime(m_time);
@@ -168,30 +167,24 @@ namespace AluCheckTool
 
             try
             {
-                BusinessIntelligenceCollection.Collection.BITrackingManager tracking_Mgr = BusinessIntelligenceWin32Dispatcher.Context.GetInstance(TrackingManagerID.Service_GiftBox);
-                string id = BITrackID;
+                BITrackingManager tracking_Mgr = BusinessIntelligenceWin32Dispatcher.Context.GetInstance(TrackingManagerID.Service_GiftBox);
                 string s_n = GetComputerSerialNumber();
-                string app_version = AppVersion;
-                string uap_version = AppVersion;
                 string osver = GetOSVersion();
                 string uiLang = "en";
-                string path = BIPath;
 
 
-                if (!Directory.Exists(path))
+                if (!Directory.Exists(BIPath))
                 {
-                    Directory.CreateDirectory(path);
+                    Directory.CreateDirectory(BIPath);
                 }
 
                 DateTime date = GetManufacturingDate();
                 string modelname = GetModelName();
                 int devicetype = GetDeviceTypeVal();
 
-                tracking_Mgr = BusinessIntelligenceWin32Dispatcher.Context.GetInstance(TrackingManagerID.Service_GiftBox);
-
                 if (tracking_Mgr != null && !tracking_Mgr.IsConfig)
                 {
-                    if (tracking_Mgr.Init(id, s_n, app_version, uap_version, osver, uiLang, path))
+                    if (tracking_Mgr.Init(BITrackID, s_n, AppVersion, AppVersion, osver, uiLang, BIPath))
                     {
                         if (tracking_Mgr.WebTransferInit(s_n, modelname, devicetype, date, "ALUCHK"))
                         {
@@ -202,11 +195,7 @@ namespace AluCheckTool
 
                 if (BI_init_state)
                 {
-                    BI_SUBJECTS subject = BI_SUBJECTS.ALU_WIN32_2;
-                    BI_BEHAVIOR action = BI_BEHAVIOR.InfoLog;
-                    BI_PAGES bi_page = BI_PAGES.UNKNOWN;
-
-                    ret = await tracking_Mgr.BISendEventExtHTTPPostAsync(subject, category, action, bi_page, "3", label, 0x01);
+                    ret = await tracking_Mgr.BISendEventExtHTTPPostAsync(BI_SUBJECTS.ALU_WIN32_2, category, BI_BEHAVIOR.InfoLog, BI_PAGES.UNKNOWN, "3", label, 0x01);
 
                 }
             }
