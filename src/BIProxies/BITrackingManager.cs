@@ -13,7 +13,7 @@ namespace BusinessIntelligenceCollection.Collection
 
         public BITrackingManager(TrackingManagerID recorder)
         {
-            _recordeID = recorder;
+            _recorderID = recorder;
         }
         public void Enable(bool enable)
         {

@@ -39,7 +39,7 @@ namespace BusinessIntelligenceCollection.ProxyImpl
 
             bool _IsReadyToSend = false;
 
-            string _Aespkey = Environment.GetEnvironmentVariable("BI_PUBLIC_KEY_CODE") ?? "6b3RDudQMGZIsbPiKyarmzNgtaDLlmO+/4TAEyT2JPFK+wjt1YXv0+cIBGfcRCsN6xrt3m5+7WsT8riQyo9uG2u/qgxEBXX5ZLwQa7GLUwcbyoiC6t0Q2biy+7SlAsVOZ7GUoJ3x+QanJN58Jcannm10Pb9szbUs8nTFVR71WdFqVr3Hc4hf5wGpU4ONbrKZYvc27G24rDKXeb77DxVEHM/9hNH7tDCaOcbe22Z7QtGUUcOh1zgTuSyCQCFYSmg7/BrtpRKipCjVWz+FWkT/mcj4GDlXMdnCQoSY1YTom7Ac6kmZkLTuWUPC7jwuFrTMUli7n9CBa79+O+z20y7S4w==";
+            string _publicKeyCode = Environment.GetEnvironmentVariable("BI_PUBLIC_KEY_CODE") ?? "6b3RDudQMGZIsbPiKyarmzNgtaDLlmO+/4TAEyT2JPFK+wjt1YXv0+cIBGfcRCsN6xrt3m5+7WsT8riQyo9uG2u/qgxEBXX5ZLwQa7GLUwcbyoiC6t0Q2biy+7SlAsVOZ7GUoJ3x+QanJN58Jcannm10Pb9szbUs8nTFVR71WdFqVr3Hc4hf5wGpU4ONbrKZYvc27G24rDKXeb77DxVEHM/9hNH7tDCaOcbe22Z7QtGUUcOh1zgTuSyCQCFYSmg7/BrtpRKipCjVWz+FWkT/mcj4GDlXMdnCQoSY1YTom7Ac6kmZkLTuWUPC7jwuFrTMUli7n9CBa79+O+z20y7S4w==";
             string _encode_releaseAesUrl = Environment.GetEnvironmentVariable("BI_URL_CODE") ?? "2N6cimXgw8+VrCoWk0k8yEMWyAVrgimjCiv+3ttgDZMCJHO66rFgKpIFTrt4Bv7AtwzR+LMkKOtwQoSM89b5tPoRN6sal3HaBtqJUZVew5E=";
             string _biUrl = "";
             internal Transmitter(HttpClient sender, BI_SUBJECTS subject, string category, BI_BEHAVIOR action,
@@ -49,19 +49,19 @@ namespace BusinessIntelligenceCollection.ProxyImpl
 
                 try
                 {
-                    string secretcode = string.Empty;
+                    string publicKey = string.Empty;
                     string s_base64code = string.Empty;
 
                     UserConfigurationDataContract ucd = new UserConfigurationDataContract(IUserConfiguration.Context.ConfigurationInfo);
 
                     using (var oCryptoURLHelper = new CryptoURLHelper())
                     {
-                        secretcode = oCryptoURLHelper.GetCode(_Aespkey);
+                        publicKey = oCryptoURLHelper.GetCode(_publicKeyCode);
                         char[] charArray = ucd.RandomUUID.ToCharArray();
 
                         Array.Reverse(charArray);
                         string uuid = new string(charArray);
-                        s_base64code = oCryptoURLHelper.RSAEncrypt(secretcode, uuid);
+                        s_base64code = oCryptoURLHelper.RSAEncrypt(publicKey, uuid);
                     }
                     BITrackingClientReportData trackReport = new BITrackingClientReportData(forSerialize: 1)
                     {
@@ -119,12 +119,12 @@ namespace BusinessIntelligenceCollection.ProxyImpl
                         {
                             Track_ID = ucd.TrackID,
                             Track_ProtocolVer = ucd.TrackProtocolVer,
-                            Code = url_help.RSAEncrypt(secretcode, trackReport.Code3),
+                            Code = url_help.RSAEncrypt(publicKey, trackReport.Code3),
                             Package = encode_release
                          };
                      }
 
-                    secretcode = "";
+                    publicKey = "";
                     _IsReadyToSend = true;
                 }
                 catch (Exception ex)

@@ -29,7 +29,7 @@ namespace BusinessIntelligenceCollection.Collection
         protected int _WriterStoreIntervalTimeMS = 1000;
 
         protected string _location;
-        protected TrackingManagerID _recordeID;
+        protected TrackingManagerID _recorderID;
         protected bool _isConfig;
         protected bool _isWebTransferInit;
 
