@@ -211,7 +211,7 @@ namespace AluCheckTool
             try
             {
                 string ModelName = GetModelName();
-                int DevieType = GetDeviceTypeVal();
+                int DeviceType = GetDeviceTypeVal();
                 string sn = GetComputerSerialNumber();
                 DateTime MFGDate = GetManufacturingDate();
                 string os_ver = GetOSVersion();
@@ -219,7 +219,7 @@ namespace AluCheckTool
                 Log("OS version = " + os_ver);
                 Log("BI Init(): SN = " + sn);
                 Log("BI Init(): ModelName = " + ModelName);
-                Log("BI Init(): devicetype = " + DevieType.ToString());
+                Log("BI Init(): devicetype = " + DeviceType.ToString());
                 Log("BI Init(): mdate = " + MFGDate.ToString());
             }
             catch

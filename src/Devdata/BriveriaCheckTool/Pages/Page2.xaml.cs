@@ -48,8 +48,8 @@ namespace AluCheckTool.Pages
                 P2CheckButton.IsEnabled = true;
                 return;
             }
-            Page3 receptpage = new Page3(IsRisky);
-            NavigationService.Navigate(receptpage);
+            Page3 resultPage = new Page3(IsRisky);
+            NavigationService.Navigate(resultPage);
 
         }
     }

@@ -24,7 +24,7 @@ namespace AluCheckTool.Pages
             }
         }
 
-        private void CheckButton_ClickAsync(object sender, RoutedEventArgs e)
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow.mainwindows.Close();
         }
