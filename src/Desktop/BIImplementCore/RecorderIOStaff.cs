@@ -299,7 +299,7 @@ namespace BusinessIntelligenceCollection.Collection
                     {
                         efs.Write(Encoding.UTF8.GetBytes(encryuserdata), 0, Encoding.UTF8.GetBytes(encryuserdata).Length);
 
-                        while ((waitingtime) < _WriterAliveTimeMS)
+                        while (waitingtime < _WriterAliveTimeMS)
                         {
                             if (waitingtime > 0)
                             {
